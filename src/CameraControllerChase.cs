@@ -23,10 +23,9 @@ public class CameraControllerChase : MonoBehaviour {
 
     void FixedUpdate()
     {
-        // Mouse deltas accumulate without bound here; Y_ANGLE_MIN and Y_ANGLE_MAX are not applied
-        // to currentY.
+        // Mouse deltas accumulate; the orbit's pitch is held within Y_ANGLE_MIN and Y_ANGLE_MAX.
         currentX += Input.GetAxis("Mouse X");
-        currentY -= Input.GetAxis("Mouse Y");
+        currentY = Mathf.Clamp(currentY - Input.GetAxis("Mouse Y"), Y_ANGLE_MIN, Y_ANGLE_MAX);
 
         Vector3 dir = new Vector3(0, 0, -distance);
         Quaternion rotation = Quaternion.Euler(currentY, currentX, 0);

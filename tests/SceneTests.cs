@@ -144,6 +144,20 @@ public class SceneTests
 		Assert.Equal((-position).normalized.z, forward.z, 3);
 	}
 
+	[Theory]
+	[InlineData(-20f, 70f)]
+	[InlineData(20f, -70f)]
+	public void ChaseCameraPitchStopsAtSeventyDegrees(float mouseY, float pitch)
+	{
+		CameraControllerChase chase = Chase(Vector3.zero);
+		Input.SetAxis("Mouse Y", mouseY);
+
+		for (int i = 0; i < 20; i++) PlayerLoop.RunFrame();
+
+		Assert.Equal(10f * MathF.Sin(pitch * Mathf.Deg2Rad), chase.transform.position.y, 3);
+		Assert.Equal(10f, chase.transform.position.magnitude, 3);
+	}
+
 	[Fact]
 	public void SkyFollowsAndTurnsWithItsPlayerOnly()
 	{
