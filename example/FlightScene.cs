@@ -71,8 +71,6 @@ public static class FlightScene
 		Plane.AddComponent<LineRenderer>();
 		WinchScript winch = Plane.AddComponent<WinchScript>();
 		winch.winchForce = 500;
-		winch.liftSpeed = 5;
-		winch.lowerSpeed = 1f;
 		winch.targetTransform = crate.transform;
 		winch.targetRigidBody = crateBody;
 

@@ -154,13 +154,9 @@ namespace UnityEngine
 	{
 	}
 
-	public class Renderer : Component
+	public class LineRenderer : Component
 	{
 		public bool enabled = true;
-	}
-
-	public class LineRenderer : Renderer
-	{
 		private readonly Vector3[] positions = new Vector3[2];
 
 		public void SetPosition(int index, Vector3 position) => positions[index] = position;
