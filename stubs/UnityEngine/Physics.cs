@@ -122,7 +122,7 @@ namespace UnityEngine
 
 		private static void Tell(string message, Collider own, Collider trigger)
 		{
-			own.attachedRigidbody.gameObject.SendMessage(message, trigger);
+			own.gameObject.SendMessage(message, trigger);
 			trigger.gameObject.SendMessage(message, own);
 		}
 
