@@ -19,6 +19,10 @@ public class WingTests
 		return SceneTests.Push(body);
 	}
 
+	// A level surface of 1 m² at the fuselage's centre.
+	private static dynamic LevelSurface(Rigidbody body, bool classic, string name = "Wing") =>
+		FlightScene.Surface(FlightScene.Part(name, body.gameObject, Vector3.zero, Vector3.zero), classic, 1f);
+
 	[Theory]
 	[InlineData(false)]
 	[InlineData(true)]
@@ -41,7 +45,7 @@ public class WingTests
 	public void ControlsDeflectTheirSurfaceAndSpaceSoftensIt(string surface, string axis, int lift)
 	{
 		Rigidbody body = SceneTests.Plane(50f);
-		ChildWingScriptRevised wing = FlightScene.Surface(FlightScene.Part("Wing", body.gameObject, Vector3.zero, Vector3.zero), false, 1f);
+		ChildWingScriptRevised wing = LevelSurface(body, false);
 		typeof(ChildWingScriptRevised).GetField(surface).SetValue(wing, true);
 		wing.elevatorPower = wing.aileronPower = wing.rudderPower = 2f;
 		if (surface == "leftWing") wing.MovingBit = FlightScene.Part("Flap", wing.gameObject, Vector3.zero, Vector3.zero);
@@ -67,7 +71,7 @@ public class WingTests
 		float Deflection(float speed)
 		{
 			Rigidbody body = SceneTests.Plane(speed);
-			dynamic wing = FlightScene.Surface(FlightScene.Part("Wing", body.gameObject, Vector3.zero, Vector3.zero), classic, 1f);
+			dynamic wing = LevelSurface(body, classic);
 			wing.elevator = true;
 			wing.elevatorPower = 2f;
 			PlayerLoop.RunFrame();
@@ -105,7 +109,7 @@ public class WingTests
 	public void PTogglesTheFlightLog(bool classic)
 	{
 		Rigidbody body = SceneTests.Plane(50f);
-		dynamic wing = FlightScene.Surface(FlightScene.Part("LogTest", body.gameObject, Vector3.zero, Vector3.zero), classic, 1f);
+		dynamic wing = LevelSurface(body, classic, "LogTest");
 		wing.printPeriod = 0.1f;
 		Directory.CreateDirectory("TestLogs");
 		File.Delete("TestLogs/LogTest.txt");
@@ -133,7 +137,7 @@ public class WingTests
 		body.gameObject.AddComponent<BoxCollider>();
 		FuselageScript fuselage = body.GetComponent<FuselageScript>();
 		fuselage.ambientAirflow = new Vector3(0f, 0f, -1f);
-		FlightScene.Surface(FlightScene.Part("Wing", body.gameObject, Vector3.zero, Vector3.zero), false, 1f);
+		LevelSurface(body, false);
 		GameObject airflow = new GameObject("Airflow");
 		airflow.tag = "Airflow";
 		airflow.AddComponent<BoxCollider>().size = new Vector3(10f, 10f, 100f);
