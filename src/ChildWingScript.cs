@@ -491,7 +491,7 @@ public class ChildWingScript : MonoBehaviour {
             {
 
                 // A root surface loses lift with sideslip toward its own side: the multiplier is 1
-                // - slip / 25, clamped to 0..1, so -12.5 degrees gives 1.5, clamped to 1.
+                // - |slip| / 25, clamped to 0..1, so -12.5 degrees gives 0.5.
                 if (sideSlipDeg < 0)
                 {
                     float fuselageMultiLeft = Mathf.Abs(angleOfAttackDeg);
@@ -499,7 +499,7 @@ public class ChildWingScript : MonoBehaviour {
                     // The value from the line above is overwritten straight away.
                     fuselageMultiLeft = sideSlipDeg / 25f;
 
-                    fuselageMultiLeft = 1f - fuselageMultiLeft;
+                    fuselageMultiLeft = 1f + fuselageMultiLeft;
 
                     //limits multiplier down to a min of 0
                     if (fuselageMultiLeft < 0) fuselageMultiLeft = 0;

@@ -389,9 +389,9 @@ public class ChildWingScriptRevised : MonoBehaviour
 			if(leftSideRoot) {
 				if(sideSlipDeg < 0) {
 					// Lift is reduced linearly by sideslip, e.g. -22.5 degrees gives a factor of
-					// 1.5, which is clamped back to 1.
+					// 0.5.
 					float sideFactor = sideSlipDeg/45.0f;
-					sideFactor = 1.0f - sideFactor;
+					sideFactor = 1.0f + sideFactor;
 					if(sideFactor<0)
 						sideFactor = 0;
 					if(sideFactor> 1)

@@ -10,11 +10,14 @@ using Xunit;
 public class WingTests
 {
 	// A surface at the fuselage's centre, tilted up by incidence, on a fuselage flying level at
-	// speed; the force that it gives once it has seen a frame of motion.
-	private static Vector3 WingForce(bool classic, float incidence, float area, float altitude = 0f, float speed = 100f)
+	// speed through a sideways airflow that slips it by slip degrees; the force that it gives
+	// once it has seen a frame of motion.
+	private static Vector3 WingForce(bool classic, float incidence, float area, float altitude = 0f, float speed = 100f, float slip = 0f, string root = null)
 	{
 		Rigidbody body = SceneTests.Plane(speed, altitude: altitude);
-		FlightScene.Surface(FlightScene.Part("Wing", body.gameObject, Vector3.zero, new Vector3(-incidence, 0f, 0f)), classic, area);
+		body.GetComponent<FuselageScript>().ambientAirflow = new Vector3(-speed * MathF.Cos(incidence * Mathf.Deg2Rad) * MathF.Tan(slip * Mathf.Deg2Rad), 0f, 0f);
+		object surface = FlightScene.Surface(FlightScene.Part("Wing", body.gameObject, Vector3.zero, new Vector3(-incidence, 0f, 0f)), classic, area);
+		if (root != null) surface.GetType().GetField(root).SetValue(surface, true);
 		PlayerLoop.RunFrame();
 		return SceneTests.Push(body);
 	}
@@ -214,5 +217,16 @@ public class WingTests
 		Assert.Equal(-4000f, WingForce(false, -5f, 10f).y, 1f);
 		Assert.Equal(7500f, WingForce(true, 5f, 10f).y, 1f);
 		Assert.True(WingForce(true, -5f, 10f).y < -20000f);
+	}
+
+	[Theory]
+	[InlineData(false, 1f - 12.5f / 45f)]
+	[InlineData(true, 0.5f)]
+	public void RootSurfaceLosesLiftInASideslipTowardsItsSide(bool classic, float leftFactor)
+	{
+		float lift = WingForce(classic, 5f, 1f).y;
+
+		Assert.Equal(leftFactor, WingForce(classic, 5f, 1f, slip: -12.5f, root: "leftSideRoot").y / lift, 2);
+		Assert.Equal(0.5f, WingForce(classic, 5f, 1f, slip: 12.5f, root: "rightSideRoot").y / lift, 2);
 	}
 }
