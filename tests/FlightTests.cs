@@ -16,7 +16,7 @@ public class FlightTests
 		for (int i = 0; i < 250; i++) PlayerLoop.RunFrame();
 
 		Assert.InRange(plane.position.y, 450f, 550f);
-		Assert.NotEqual(500f, plane.position.y, 1);
+		Assert.InRange(plane.position.z, 200f, 300f);
 		Assert.InRange(body.velocity.magnitude, 40f, 60f);
 		Assert.NotEqual(50f, body.velocity.magnitude, 2);
 		Assert.True((plane.rotation * Vector3.up).y > 0.9f, "the plane stays upright");
