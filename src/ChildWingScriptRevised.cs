@@ -218,12 +218,12 @@ public class ChildWingScriptRevised : MonoBehaviour
 
 	/// <summary>
 	/// The control scale is |speed/100 - 1|, e.g. speed 50 gives 0.5 and speed 0 gives 1; it is
-	/// zero at 100 and above 120.
+	/// zero at 100 and above.
 	/// </summary>
 	void CheckControls () {
 
 		float controlIO = (forwardSpeed/100.0f)-1.0f;
-		if(forwardSpeed > 120.0f) {
+		if(forwardSpeed > 100.0f) {
 			controlIO = 0.0f;
 		}
 		float control = 3.0f;

@@ -83,7 +83,8 @@ public class WingTests
 			return (handsOff - SceneTests.Push(body).y) / (speed * speed);
 		}
 
-		Assert.True(Deflection(90f) < Deflection(30f) * 0.5f);
+		Assert.InRange(Deflection(90f), 0.01f, Deflection(30f) * 0.5f);
+		if (!classic) Assert.InRange(Deflection(110f), -0.01f, 0.01f);
 	}
 
 	[Fact]
