@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Globalization;
 
 /// <summary>
 /// One aerodynamic surface: each physics step it works out its own angle of attack and sideslip,
@@ -142,8 +143,8 @@ public class ChildWingScript : MonoBehaviour {
                 {
                     string[] coefficientPairs = coefficientList[i].Split(',');
 
-                    float aoa = float.Parse(coefficientPairs[0]);
-                    float liftI = float.Parse(coefficientPairs[1]);
+                    float aoa = float.Parse(coefficientPairs[0], CultureInfo.InvariantCulture);
+                    float liftI = float.Parse(coefficientPairs[1], CultureInfo.InvariantCulture);
 
                     LiftCoefficientArray[i, 0] = aoa;
                     LiftCoefficientArray[i, 1] = liftI;
@@ -155,8 +156,8 @@ public class ChildWingScript : MonoBehaviour {
                 for (int i = 0; i < coefficientList.Count; i++)
                 {
                     string[] coefficientPairs = coefficientList[i].Split(',');
-                    float aoa = float.Parse(coefficientPairs[0]);
-                    float dragI = float.Parse(coefficientPairs[1]);
+                    float aoa = float.Parse(coefficientPairs[0], CultureInfo.InvariantCulture);
+                    float dragI = float.Parse(coefficientPairs[1], CultureInfo.InvariantCulture);
 
                     DragCoefficientArray[i, 0] = aoa;
                     DragCoefficientArray[i, 1] = dragI;

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.IO;
+using System.Globalization;
 
 
 
@@ -548,10 +549,9 @@ public class ChildWingScriptRevised : MonoBehaviour
 					CoefArray = new float[coefficientList.Count,2];
 					for (int i=0; i < coefficientList.Count; i++) {
 						String[] temp = coefficientList[i].Split(',');
-						// float.Parse uses the current culture, so decimal separators in the file
-						// must match it.
-						float angle = float.Parse(temp[0]);
-						float coef = float.Parse(temp[1]);
+						// The file's decimal separator is a point, whatever the current culture.
+						float angle = float.Parse(temp[0], CultureInfo.InvariantCulture);
+						float coef = float.Parse(temp[1], CultureInfo.InvariantCulture);
 						CoefArray[i,0] = angle;
 						CoefArray[i,1] = coef;
 					}

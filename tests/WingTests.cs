@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -165,8 +166,12 @@ public class WingTests
 	[InlineData(true)]
 	public void LookupInterpolatesByTheStoredAnglesAndHoldsTheEnds(bool classic)
 	{
-		// A table whose coefficient is its angle.
-		File.WriteAllLines("Assets/Resources/Ramp.txt", Enumerable.Range(-18, 37).Select(i => $"{i * 5},{i * 5}"));
+		// A table whose coefficient is its angle, read where the decimal separator is a comma.
+		File.WriteAllLines("Assets/Resources/Ramp.txt", Enumerable.Range(-18, 37).Select(i => $"{i * 5},{i * 5}.0"));
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator = ",";
+		CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator = ".";
 		Func<float, float>[] lookups = { new ChildWingScriptRevised.Coefficient("Ramp").GetCoefficient };
 		if (classic)
 		{
@@ -192,6 +197,7 @@ public class WingTests
 			Assert.Equal(90f, lookup(90f));
 			Assert.Equal(90f, lookup(95f));
 		}
+		CultureInfo.CurrentCulture = culture;
 	}
 
 	[Fact]
