@@ -97,10 +97,8 @@ public class ChildWingScript : MonoBehaviour {
         previousPos = transform.position;
         density = 1.225f;
 
-        // A false return from Load is ignored, so a missing or malformed table leaves its array
-        // null and the lookups throw later.
-        Load(true, LiftCoefficientFileName);
-        Load(false, DragCoefficientFileName);
+        // A missing or malformed table turns the surface off, as its lookups would throw.
+        enabled = Load(true, LiftCoefficientFileName) && Load(false, DragCoefficientFileName);
         // Needs a FuselageScript on the direct parent; FixedUpdate fetches it again every step.
         currentAirflow = transform.parent.GetComponent<FuselageScript>().airflow;
 	}
@@ -171,6 +169,7 @@ public class ChildWingScript : MonoBehaviour {
         }
         catch
         {
+            Debug.Log("Problem loading " + fileName);
             return false;
         }
     }

@@ -204,6 +204,12 @@ public class WingTests
 	public void MissingTableIsLogged()
 	{
 		Assert.Contains("Problem loading Coefficient", SceneTests.Printed(() => new ChildWingScriptRevised.Coefficient("Missing")));
+
+		// A classic surface also stops pushing.
+		Rigidbody body = SceneTests.Plane(50f);
+		LevelSurface(body, true).DragCoefficientFileName = "Missing";
+		Assert.Contains("Problem loading Missing", SceneTests.Printed(PlayerLoop.RunFrame));
+		Assert.Equal(0f, SceneTests.Push(body).magnitude);
 	}
 
 	[Fact]

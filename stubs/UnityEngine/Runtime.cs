@@ -59,6 +59,7 @@ namespace UnityEngine
 			List<MonoBehaviour> fresh = scripts.FindAll(s => !s.started);
 			fresh.ForEach(s => s.Call("Awake", null));
 			fresh.ForEach(s => { s.started = true; s.Call("Start", null); });
+			scripts.RemoveAll(s => !s.enabled);
 			Time.deltaTime = Time.fixedDeltaTime;
 			Time.time += Time.deltaTime;
 			scripts.ForEach(s => s.Call("FixedUpdate", null));
