@@ -60,7 +60,7 @@ public static class FlightScene
 		body.mass = 500f;
 		body.inertiaTensor = new Vector3(1000f, 1500f, 800f);
 		Plane.AddComponent<BoxCollider>().size = new Vector3(8f, 2f, 8f);
-		Plane.AddComponent<FuselageScript>().initialVelocity = new Vector3(0f, 0f, body.mass * 50f);
+		Plane.AddComponent<FuselageScript>().initialVelocity = new Vector3(0f, 0f, 50f);
 
 		GameObject crate = new GameObject("Crate");
 		crate.transform.position = new Vector3(0f, 480f, 0f);

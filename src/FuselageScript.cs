@@ -20,8 +20,8 @@ public class FuselageScript : MonoBehaviour
 
 	void Start () {
 		myRB = GetComponent<Rigidbody>();
-		// The launch impulse is in local axes and is applied before the centre of mass is changed.
-		myRB.AddRelativeForce(initialVelocity, ForceMode.Impulse);
+		// The launch velocity is in local axes and is set before the centre of mass is changed.
+		myRB.AddRelativeForce(initialVelocity, ForceMode.VelocityChange);
 		myRB.centerOfMass = centreOfMassOffset;
 		airflow = ambientAirflow;
 	}

@@ -20,7 +20,7 @@ public class SceneTests
 		Rigidbody body = plane.AddComponent<Rigidbody>();
 		body.mass = mass;
 		body.useGravity = false;
-		plane.AddComponent<FuselageScript>().initialVelocity = new Vector3(0f, 0f, speed * mass);
+		plane.AddComponent<FuselageScript>().initialVelocity = new Vector3(0f, 0f, speed);
 		return body;
 	}
 
@@ -49,7 +49,7 @@ public class SceneTests
 		plane.transform.position = new Vector3(0f, 500f, 0f);
 		Rigidbody body = plane.AddComponent<Rigidbody>();
 		body.mass = 2f;
-		plane.AddComponent<FuselageScript>().initialVelocity = new Vector3(0f, 0f, 100f);
+		plane.AddComponent<FuselageScript>().initialVelocity = new Vector3(0f, 0f, 50f);
 		WheelCollider wheel = FlightScene.Part("Wheel", plane, Vector3.zero, Vector3.zero).AddComponent<WheelCollider>();
 
 		for (int i = 0; i < 5; i++) PlayerLoop.RunFrame();
