@@ -82,7 +82,7 @@ public class ChildWingScriptRevised : MonoBehaviour
 			movingBitStartPos = MovingBit.transform.localPosition;
 			movingBitStartRot = MovingBit.transform.localRotation;
 		}
-		if(leftWing){
+		if(leftWing || rightWing){
 			movingBitGotoPos = new Vector3(0.00691f, 0.00383f, -0.001885f);
 			movingBitGotoRotUp = movingBitStartRot;
 			movingBitGotoRotUp = Quaternion.Euler(-73.2f, 93.017f, -93.688f);

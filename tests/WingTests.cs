@@ -52,13 +52,13 @@ public class WingTests
 		ChildWingScriptRevised wing = LevelSurface(body, false);
 		typeof(ChildWingScriptRevised).GetField(surface).SetValue(wing, true);
 		wing.elevatorPower = wing.aileronPower = wing.rudderPower = 2f;
-		if (surface == "leftWing") wing.MovingBit = FlightScene.Part("Flap", wing.gameObject, Vector3.zero, Vector3.zero);
+		if (surface.EndsWith("Wing")) wing.MovingBit = FlightScene.Part("Flap", wing.gameObject, Vector3.zero, Vector3.zero);
 		PlayerLoop.RunFrame();
 
 		float handsOff = SceneTests.Push(body).y;
 		Input.SetAxis(axis, -1f);
 		float full = SceneTests.Push(body).y - handsOff;
-		if (wing.MovingBit) Assert.NotEqual(1f, wing.MovingBit.transform.localRotation.w);
+		if (wing.MovingBit) Assert.Equal(Quaternion.Euler(-73.2f, 93.017f, -93.688f), wing.MovingBit.transform.localRotation);
 		Input.SetAxis("Space", 1f);
 		float soft = SceneTests.Push(body).y - handsOff;
 
