@@ -21,7 +21,7 @@ public class CameraControllerChase : MonoBehaviour {
         camTransform = transform;
     }
 
-    void FixedUpdate()
+    void LateUpdate()
     {
         // Mouse deltas accumulate; the orbit's pitch is held within Y_ANGLE_MIN and Y_ANGLE_MAX.
         currentX += Input.GetAxis("Mouse X");

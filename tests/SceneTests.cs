@@ -136,7 +136,7 @@ public class SceneTests
 		PlayerLoop.RunFrame();
 
 		// Turned 90 degrees round, 10 m off, and 0.08 s of the target's velocity further back.
-		Vector3 position = chase.transform.position;
+		Vector3 position = chase.transform.position - chase.LookAt.position;
 		Assert.Equal(-10f, position.x, 3);
 		Assert.Equal(-0.8f, position.z, 3);
 		Vector3 forward = chase.transform.forward;

@@ -65,6 +65,7 @@ namespace UnityEngine
 			scripts.ForEach(s => s.Call("FixedUpdate", null));
 			Physics.Simulate(Time.fixedDeltaTime);
 			scripts.ForEach(s => s.Call("Update", null));
+			scripts.ForEach(s => s.Call("LateUpdate", null));
 			Input.EndFrame();
 		}
 
