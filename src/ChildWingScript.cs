@@ -320,7 +320,7 @@ public class ChildWingScript : MonoBehaviour {
 
         if (absShear > absAoa) {
 
-            dragCoef = GetDragCoefficient(sideSlipDeg + absFlutter);
+            dragCoef = GetDragCoefficient(absShear + absFlutter);
 
         } else {
 

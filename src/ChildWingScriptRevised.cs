@@ -447,7 +447,7 @@ public class ChildWingScriptRevised : MonoBehaviour
 		float absSideSlip = Mathf.Abs(sideSlipDeg);
 
 		if (absSideSlip > absAOA) {
-			dragCoef = DragCoefficient.GetCoefficient(sideSlipDeg + looseness);
+			dragCoef = DragCoefficient.GetCoefficient(absSideSlip + looseness);
 		} else {
 			dragCoef = DragCoefficient.GetCoefficient((absAOA * 0.98f) + (absSideSlip/10f) + looseness);
 		}
