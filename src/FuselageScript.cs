@@ -28,10 +28,10 @@ public class FuselageScript : MonoBehaviour
 
 	void Awake(){
 		WheelCollider[] WheelColliders = GetComponentsInChildren<WheelCollider>();
-		foreach(WheelCollider Hoop in WheelColliders){
+		foreach(WheelCollider wheel in WheelColliders){
 			// A tiny motor torque keeps the wheel colliders from locking, so the plane can roll on
 			// the ground.
-			Hoop.motorTorque = 0.000001f;
+			wheel.motorTorque = 0.000001f;
 		}
 	}
 
