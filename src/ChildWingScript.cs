@@ -191,8 +191,8 @@ public class ChildWingScript : MonoBehaviour {
 
         // The small offset keeps exact multiples of 5 in the row below: x = 10 with middle 18
         // gives upper 19 and lower 20, while x = 12 gives rows 20 and 21.
-        int upperIndex = (int)Mathf.Clamp(Mathf.Floor((float)x / 5f - 0.00001f) + middle, 0, length - 1);
-        int lowerIndex = (int)Mathf.Clamp(Mathf.Ceil((float)x / 5f) + middle, 0, length -1);
+        int upperIndex = (int)Mathf.Clamp(Mathf.Floor(x / 5f - 0.00001f) + middle, 0, length - 1);
+        int lowerIndex = (int)Mathf.Clamp(Mathf.Ceil(x / 5f) + middle, 0, length -1);
 
         //minimum angle possible
         if (lowerIndex == 0)
@@ -228,8 +228,8 @@ public class ChildWingScript : MonoBehaviour {
         int middle = length / 2;
 
         // Same row choice as the lift table; see GetLiftCoefficient.
-        int upperIndex = (int)Mathf.Clamp(Mathf.Floor((float)x / 5f - 0.00001f) + middle, 0, length - 1);
-        int lowerIndex = (int)Mathf.Clamp(Mathf.Ceil((float)x / 5f) + middle, 0, length -1);
+        int upperIndex = (int)Mathf.Clamp(Mathf.Floor(x / 5f - 0.00001f) + middle, 0, length - 1);
+        int lowerIndex = (int)Mathf.Clamp(Mathf.Ceil(x / 5f) + middle, 0, length -1);
         
         //minimum angle possible
         if (lowerIndex == 0)

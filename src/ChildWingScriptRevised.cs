@@ -105,7 +105,7 @@ public class ChildWingScriptRevised : MonoBehaviour
 
 		void FixedUpdate () {
 
-			altitude = (float) transform.position.y;
+			altitude = transform.position.y;
 
 			if(MovingBit != null) {
 				MovingBit.transform.localPosition = movingBitStartPos;

@@ -16,7 +16,7 @@ public class Spawner : MonoBehaviour {
 		// rate.
 		if ((elapsed += Time.deltaTime) >= 0.01f) {
 			Vector3 random = new Vector3 (UnityEngine.Random.Range (-50, 50), UnityEngine.Random.Range (-50, 50), UnityEngine.Random.Range (-50, 50));
-			GameObject spawn = (GameObject)GameObject.Instantiate (entity, this.transform.position, Quaternion.Euler (random));
+			GameObject spawn = GameObject.Instantiate (entity, this.transform.position, Quaternion.Euler (random));
 			Rigidbody rigid = spawn.GetComponent<Rigidbody> ();
 			if (rigid) {
 				// The same random vector sets both rotation and a local impulse of up to 5000 per
