@@ -314,17 +314,17 @@ public class ChildWingScript : MonoBehaviour {
 
         float absAoa = Mathf.Abs(angleOfAttackDeg);
         float absFlutter = Mathf.Abs(currentOffset) / 2;
-        float absShear = Mathf.Abs(sideSlipDeg);
+        float absSideSlip = Mathf.Abs(sideSlipDeg);
 
         //sets coefficients in advance because child wings have subtly different properties
 
-        if (absShear > absAoa) {
+        if (absSideSlip > absAoa) {
 
-            dragCoef = GetDragCoefficient(absShear + absFlutter);
+            dragCoef = GetDragCoefficient(absSideSlip + absFlutter);
 
         } else {
 
-            dragCoef = GetDragCoefficient((absAoa * 0.98f) + (absShear / 10) + absFlutter);
+            dragCoef = GetDragCoefficient((absAoa * 0.98f) + (absSideSlip / 10) + absFlutter);
         }
 
         //triggers functions to apply forces
@@ -558,11 +558,11 @@ public class ChildWingScript : MonoBehaviour {
 	{
 
         //multiplies drag coef by speed squared and wing density, then by area
-        float airSpeedSquared = localVelocity.magnitude;
+        float airSpeed = localVelocity.magnitude;
         float area = wingSurface;
 
 
-        drag = dragCoef * (density * (airSpeedSquared * airSpeedSquared) / 2) * area;
+        drag = dragCoef * (density * (airSpeed * airSpeed) / 2) * area;
 
         //drag is always applied as a positive magnitude
         drag = Mathf.Abs(drag);

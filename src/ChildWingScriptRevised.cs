@@ -170,10 +170,10 @@ public class ChildWingScriptRevised : MonoBehaviour
 
 			// At 50 speed the offset is halved; above 100 the factor goes negative and flips the
 			// offset's sign.
-			float airflowdensity = localVelocity.magnitude / 100.0f;//less effect at high speed
-			airflowdensity = Mathf.Abs(airflowdensity);
-			airflowdensity = 1.0f - airflowdensity;
-			currentOffset *= airflowdensity;
+			float offsetMultiplier = localVelocity.magnitude / 100.0f;//less effect at high speed
+			offsetMultiplier = Mathf.Abs(offsetMultiplier);
+			offsetMultiplier = 1.0f - offsetMultiplier;
+			currentOffset *= offsetMultiplier;
 
 			//this is to emulate the effect of propellor speed to give control to the flaps.
 			if(forwardSpeed < 22){
@@ -375,8 +375,8 @@ public class ChildWingScriptRevised : MonoBehaviour
 		liftCoef = LiftCoefficient.GetCoefficient(angleOfAttackDeg + currentOffset);
 
 		// compute lift
-		float tas = speed * speed;
-		lift = liftCoef * (density * tas / 2.0f) * wingSurface;
+		float airSpeedSquared = speed * speed;
+		lift = liftCoef * (density * airSpeedSquared / 2.0f) * wingSurface;
 
 		if(lift>4000) {
 			lift = 4000;
@@ -418,10 +418,10 @@ public class ChildWingScriptRevised : MonoBehaviour
 		}
 
 		// compute force vector
-		Vector3 forceForward = transform.TransformDirection(new Vector3(0F, 1F, 0F) * lift);
+		Vector3 liftVector = transform.TransformDirection(new Vector3(0F, 1F, 0F) * lift);
 
 		// rotate vector by "angle of attack"
-		Vector3 norm = Quaternion.AngleAxis(angleOfAttackDeg, transform.right) * forceForward;
+		Vector3 norm = Quaternion.AngleAxis(angleOfAttackDeg, transform.right) * liftVector;
 
 		// update parent with lift vector
 		parentRB.AddForceAtPosition(norm, transform.position, ForceMode.Force);
@@ -459,21 +459,21 @@ public class ChildWingScriptRevised : MonoBehaviour
 		drag = Mathf.Abs (drag);
 
 		// compute force vector
-		Vector3 forceForward = transform.TransformDirection(localVelocity);
+		Vector3 dragVector = transform.TransformDirection(localVelocity);
 		// localVelocity is already local, so TransformDirection turns it back into world space
 		// before it is reversed.
-		forceForward = -forceForward.normalized;
-		forceForward *= drag;
+		dragVector = -dragVector.normalized;
+		dragVector *= drag;
 
 		// draw debug lines about drag
 		if (debug) {
 			Debug.Log(gameObject+"dragcoef = "+dragCoef);
 			Debug.Log(gameObject+"drag = "+drag);
-			Debug.DrawLine(transform.position, (transform.position + (forceForward * 5)), Color.red);
+			Debug.DrawLine(transform.position, (transform.position + (dragVector * 5)), Color.red);
 		}
 
 		// update parent with drag vector
-		parentRB.AddForceAtPosition(forceForward, transform.position, ForceMode.Force);
+		parentRB.AddForceAtPosition(dragVector, transform.position, ForceMode.Force);
 	}
 
 	void PrintData () {
