@@ -494,10 +494,7 @@ public class ChildWingScript : MonoBehaviour {
                 // - |slip| / 25, clamped to 0..1, so -12.5 degrees gives 0.5.
                 if (sideSlipDeg < 0)
                 {
-                    float fuselageMultiLeft = Mathf.Abs(angleOfAttackDeg);
-
-                    // The value from the line above is overwritten straight away.
-                    fuselageMultiLeft = sideSlipDeg / 25f;
+                    float fuselageMultiLeft = sideSlipDeg / 25f;
 
                     fuselageMultiLeft = 1f + fuselageMultiLeft;
 
@@ -513,9 +510,7 @@ public class ChildWingScript : MonoBehaviour {
 
                     if (sideSlipDeg > 0)
                     {
-                        float fuselageMultiRight = Mathf.Abs(angleOfAttackDeg);
-
-                        fuselageMultiRight = sideSlipDeg / 25f;
+                        float fuselageMultiRight = sideSlipDeg / 25f;
 
                         fuselageMultiRight = 1f - fuselageMultiRight;
 
@@ -559,10 +554,9 @@ public class ChildWingScript : MonoBehaviour {
 
         //multiplies drag coef by speed squared and wing density, then by area
         float airSpeed = localVelocity.magnitude;
-        float area = wingSurface;
 
 
-        drag = dragCoef * (density * (airSpeed * airSpeed) / 2) * area;
+        drag = dragCoef * (density * (airSpeed * airSpeed) / 2) * wingSurface;
 
         //drag is always applied as a positive magnitude
         drag = Mathf.Abs(drag);
