@@ -122,7 +122,7 @@ public class ChildWingScriptRevised : MonoBehaviour
 				if(density < 0.0f) {
 					density = 0;
 				}
-				if(density > 1.225f) {
+				if(density > seaDensity) {
 				density = seaDensity;
 				}
 
